@@ -1,0 +1,85 @@
+using System;
+using System.Diagnostics;
+using System.Runtime.InteropServices;
+
+namespace Quavonix.Client.Opos
+{
+    /// <summary>
+    /// Drives a USB drawer through the MSPOS_USB driver. Initialize2 must supply the description
+    /// before Open, or Open dereferences null.
+    /// </summary>
+    public class UsbCashDrawer : ICashDrawer2
+    {
+        private IntPtr _drawerHandler;
+
+        public string DeviceName { get; private set; }
+
+        private Quavonix.DeviceCentral.Common.CashDrawerDescription CashDrawerDescription { get; set; }
+
+        public void Initialize(string deviceName)
+        {
+            DeviceName = deviceName;
+            _drawerHandler = IntPtr.Zero;
+        }
+
+        public void Initialize2(Quavonix.DeviceCentral.Common.CashDrawerDescription cashDrawerDescription)
+        {
+            CashDrawerDescription = cashDrawerDescription;
+        }
+
+        private void OpenDevice()
+        {
+            // UsbDeviceId is truncated to a byte to fit the driver's drawer number.
+            _drawerHandler = UsbCashDrawerPInvoke.GetDrawerHandle((byte)this.CashDrawerDescription.UsbDeviceId);
+        }
+
+        /// <summary>
+        /// Does nothing when no handle is held, so calling it twice is harmless.
+        /// </summary>
+        private void CloseDevice()
+        {
+            if (IntPtr.Zero == _drawerHandler)
+                return;
+
+            var ret = UsbCashDrawerPInvoke.ReleaseDrawerHandle(_drawerHandler);
+            Marshal.FreeHGlobal(_drawerHandler);
+            _drawerHandler = IntPtr.Zero;
+        }
+
+        /// <summary>
+        /// Each Open takes a fresh handle and always releases it at the end, so no handle lives
+        /// between calls.
+        /// </summary>
+        public void Open()
+        {
+            OpenDevice();
+            if (IntPtr.Zero != _drawerHandler)
+            {
+                int ret = UsbCashDrawerPInvoke.GetDrawerStatus(_drawerHandler);
+                // A status of 1 leads to an open; a status of 2 is skipped without a trace; any
+                // other value is traced as not found.
+                if (1 == ret)
+                {
+                    ret = UsbCashDrawerPInvoke.OpenDrawer(_drawerHandler);
+                    if (0 >= ret)
+                    {
+                        Trace.WriteLine("UsbCashDrawer.OpenDrawer - Can not find cash drawer");
+                    }
+                }
+                else
+                {
+                    if (2 != ret)
+                    {
+                        Trace.WriteLine("UsbCashDrawer.GetDrawerStatus - Can not find cash drawer");
+                    }
+                }
+            }
+            else
+            {
+                Trace.WriteLine("UsbCashDrawer.GetDrawerHandle - Can not find cash drawer");
+            }
+
+            CloseDevice();
+        }
+    }
+}
