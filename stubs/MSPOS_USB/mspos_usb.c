@@ -9,7 +9,7 @@ typedef struct
     char path[4096];
 } drawer;
 
-/* A handle from malloc, which the caller frees, or NULL when drawer n does not exist. */
+/* A handle that ReleaseDrawerHandle frees, or NULL when drawer n does not exist. */
 void *GetDrawerHandle(unsigned char drawer_number)
 {
     const char *folder = getenv("MSPOS_USB_DRAWERS");
@@ -59,9 +59,8 @@ int OpenDrawer(void *device_handle)
     return 1;
 }
 
-/* The caller frees the handle itself. */
 int ReleaseDrawerHandle(void *device_handle)
 {
-    (void)device_handle;
+    free(device_handle);
     return 1;
 }

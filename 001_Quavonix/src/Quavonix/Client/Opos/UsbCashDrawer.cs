@@ -42,7 +42,6 @@ namespace Quavonix.Client.Opos
                 return;
 
             var ret = UsbCashDrawerPInvoke.ReleaseDrawerHandle(_drawerHandler);
-            Marshal.FreeHGlobal(_drawerHandler);
             _drawerHandler = IntPtr.Zero;
         }
 
