@@ -175,8 +175,8 @@ namespace Quavonix.Client.Opos
             var printer = CreateFileA(_portName, 3u,
                                 3u, zeroPointer,
                                 3u, 0, zeroPointer);
-            var lastError = GetLastError();
-            if (lastError == 0)
+            // CreateFileA returns INVALID_HANDLE_VALUE (-1) when the port cannot be opened.
+            if (printer != new IntPtr(-1))
             {
                 // The handle from CreateFileA is wrapped as read/write, and Close releases it.
                 FileStream fileStream = new FileStream(printer, FileAccess.ReadWrite, true, 1024, false);
