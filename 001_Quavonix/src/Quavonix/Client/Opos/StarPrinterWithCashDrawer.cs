@@ -178,17 +178,20 @@ namespace Quavonix.Client.Opos
             // CreateFileA returns INVALID_HANDLE_VALUE (-1) when the port cannot be opened.
             if (printer != new IntPtr(-1))
             {
-                // The handle from CreateFileA is wrapped as read/write, and Close releases it.
-                FileStream fileStream = new FileStream(printer, FileAccess.ReadWrite, true, 1024, false);
-                Encoder enc = Encoding.UTF8.GetEncoder();
-                char[] arChar = prnData.ToCharArray();
-                // The buffer is fixed at 10 bytes and all 10 are written, so one BEL is followed
-                // by nine zero bytes.
-                byte[] arBytes = new byte[10];
-                enc.GetBytes(arChar, 0, arChar.Length, arBytes, 0, true);
-                fileStream.Write(arBytes, 0, arBytes.Length);
-                fileStream.Flush();
-                fileStream.Close();
+                // The handle from CreateFileA is wrapped as read/write, and disposing the stream
+                // releases it, even when a write fails.
+                using (FileStream fileStream = new FileStream(printer, FileAccess.ReadWrite, true, 1024, false))
+                {
+                    Encoder enc = Encoding.UTF8.GetEncoder();
+                    char[] arChar = prnData.ToCharArray();
+                    // The buffer is fixed at 10 bytes and all 10 are written, so one BEL is followed
+                    // by nine zero bytes.
+                    byte[] arBytes = new byte[10];
+                    enc.GetBytes(arChar, 0, arChar.Length, arBytes, 0, true);
+                    fileStream.Write(arBytes, 0, arBytes.Length);
+                    fileStream.Flush();
+                    fileStream.Close();
+                }
             }
         }
     }
