@@ -154,6 +154,7 @@ namespace Quavonix.Client.Opos
                 catch (PortException)
                 {
                     Factory.I.ReleasePort(_sPort);
+                    _sPort = null;
                     return;
                 }
 
@@ -162,6 +163,7 @@ namespace Quavonix.Client.Opos
                 if (lastTotal == total)
                 {
                     Factory.I.ReleasePort(_sPort);
+                    _sPort = null;
                     return;
                 }
             }
