@@ -8,7 +8,7 @@ using Microsoft.Win32;
 
 namespace System.Management
 {
-    public class ManagementObjectSearcher
+    public class ManagementObjectSearcher : IDisposable
     {
         private const string PrintersKey = @"SYSTEM\CurrentControlSet\Control\Print\Printers";
 
@@ -44,9 +44,16 @@ namespace System.Management
             }
             return new ManagementObjectCollection(printers);
         }
+
+        /// <summary>
+        /// Holds nothing to release: the registry keys are closed in Get.
+        /// </summary>
+        public void Dispose()
+        {
+        }
     }
 
-    public class ManagementObjectCollection : IEnumerable
+    public class ManagementObjectCollection : IEnumerable, IDisposable
     {
         private readonly List<ManagementObject> _objects;
 
@@ -58,6 +65,10 @@ namespace System.Management
         public IEnumerator GetEnumerator()
         {
             return _objects.GetEnumerator();
+        }
+
+        public void Dispose()
+        {
         }
     }
 

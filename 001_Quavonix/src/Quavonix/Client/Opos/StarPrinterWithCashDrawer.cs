@@ -61,40 +61,44 @@ namespace Quavonix.Client.Opos
         /// </summary>
         private string getPrinterPort(string printerName)
         {
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher("Select * from Win32_Printer");
-            ManagementObjectCollection printers = searcher.Get();
-            foreach (ManagementObject printer in printers)
+            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("Select * from Win32_Printer"))
+            using (ManagementObjectCollection printers = searcher.Get())
             {
-                string name = printer["Name"].ToString();
-                // Exact, case-sensitive match against the Win32_Printer name.
-                if (printerName.Equals(name))
+                foreach (ManagementObject printer in printers)
                 {
-                    string port = printer["PortName"].ToString();
-                    // Identify a TCP/IP printer
-                    if (port.Split('.').Length == 4)
+                    string name = printer["Name"].ToString();
+                    // Exact, case-sensitive match against the Win32_Printer name.
+                    if (printerName.Equals(name))
                     {
-                        string ipAddress = null;
-                        // Get the IP address of the printer
-                        var regMonitor = Registry.LocalMachine.OpenSubKey(@"System\CurrentControlSet\Control\Print\Monitors\Standard TCP/IP Port\Ports\" + port, RegistryKeyPermissionCheck.Default,
-                                                  System.Security.AccessControl.RegistryRights.QueryValues);
-                        // Without the Standard TCP/IP monitor key, the port name itself is
-                        // searched for an address.
-                        if (regMonitor != null)
+                        string port = printer["PortName"].ToString();
+                        // Identify a TCP/IP printer
+                        if (port.Split('.').Length == 4)
                         {
-                            ipAddress = (string)regMonitor.GetValue("HostName", string.Empty, RegistryValueOptions.DoNotExpandEnvironmentNames);
-                            // HostName is preferred; IPAddress is read only when HostName is
-                            // empty.
-                            if (string.IsNullOrWhiteSpace(ipAddress))
-                                ipAddress = (string)regMonitor.GetValue("IPAddress", string.Empty, RegistryValueOptions.DoNotExpandEnvironmentNames);
-                            port = ipAddress;
-                        }
+                            string ipAddress = null;
+                            // Get the IP address of the printer
+                            using (var regMonitor = Registry.LocalMachine.OpenSubKey(@"System\CurrentControlSet\Control\Print\Monitors\Standard TCP/IP Port\Ports\" + port, RegistryKeyPermissionCheck.Default,
+                                                      System.Security.AccessControl.RegistryRights.QueryValues))
+                            {
+                                // Without the Standard TCP/IP monitor key, the port name itself is
+                                // searched for an address.
+                                if (regMonitor != null)
+                                {
+                                    ipAddress = (string)regMonitor.GetValue("HostName", string.Empty, RegistryValueOptions.DoNotExpandEnvironmentNames);
+                                    // HostName is preferred; IPAddress is read only when HostName is
+                                    // empty.
+                                    if (string.IsNullOrWhiteSpace(ipAddress))
+                                        ipAddress = (string)regMonitor.GetValue("IPAddress", string.Empty, RegistryValueOptions.DoNotExpandEnvironmentNames);
+                                    port = ipAddress;
+                                }
+                            }
 
-                        var tempIp = ExtractIPandPortRegex.Match(port).Value;
-                        return string.Format("TCP:{0}", tempIp);
+                            var tempIp = ExtractIPandPortRegex.Match(port).Value;
+                            return string.Format("TCP:{0}", tempIp);
+                        }
+                        // Identify a LPT or COM printer
+                        if (port.Contains("LPT") || port.Contains("COM"))
+                            return port;
                     }
-                    // Identify a LPT or COM printer
-                    if (port.Contains("LPT") || port.Contains("COM"))
-                        return port;
                 }
             }
             // A matching printer on some other port also falls through to here.
