@@ -24,6 +24,9 @@ namespace Quavonix.DeviceCenterAdminTool
                     // Runs on the UI thread because the continuation may run on a pool thread, and
                     // only the UI thread may touch the combo box.
                     CmbPrinters.ItemsSource = printers.Result.Where(o => o.IsSmall).ToList();
+                    // A description set before the list arrived is matched again now.
+                    if (_cashDrawerDescription != null)
+                        CashDrawerDescription = _cashDrawerDescription;
                 });
             });
         }
@@ -38,7 +41,7 @@ namespace Quavonix.DeviceCenterAdminTool
             {
                 _cashDrawerDescription = value;
                 // Matches only against items already loaded; if the printer list has not arrived
-                // yet, no item is selected and the stored printer name is not shown.
+                // yet, the constructor's continuation matches it once the list is loaded.
                 foreach (object o in CmbPrinters.Items)
                 {
                     if (((PrinterDescription)o).Name == _cashDrawerDescription.PrinterName)
