@@ -159,9 +159,17 @@ namespace Quavonix.DeviceCenterAdminTool
             {
                 isRunning = true;
                 _serviceController.Stop();
-                // If the service does not stop in time, WaitForStatus throws. The key is then not
-                // saved and the service is left in whatever state the stop reached.
-                _serviceController.WaitForStatus(ServiceControllerStatus.Stopped, Global.ServiceRunStopTimeout);
+                // If the service does not stop in time, the user is told, the key is not saved and
+                // the service is left in whatever state the stop reached.
+                try
+                {
+                    _serviceController.WaitForStatus(ServiceControllerStatus.Stopped, Global.ServiceRunStopTimeout);
+                }
+                catch (System.ServiceProcess.TimeoutException)
+                {
+                    MessageBox.Show("The service did not stop in time. The security key was not saved.", Global.AppName, MessageBoxButton.OK, MessageBoxImage.Error);
+                    return false;
+                }
             }
 
             Firewall.OpenPort(App.ServiceConfiguration.ExternalHttpsPort);
