@@ -109,7 +109,7 @@ namespace Quavonix.DeviceCenterAdminTool
             try
             {
                 var client = new RestClient(Global.GetClientRestServiceUrl(App.ServiceConfiguration.ExternalHttpsPort, "localhost"));
-                var request = new RestRequest($"Ping?sequrityKey={App.ServiceConfiguration.SecurityKey}")
+                var request = new RestRequest($"Ping?sequrityKey={Uri.EscapeDataString(App.ServiceConfiguration.SecurityKey ?? string.Empty)}")
                 {
                     Timeout = 3000
                 };
@@ -256,7 +256,7 @@ namespace Quavonix.DeviceCenterAdminTool
                     App.UpdateConfig();
 
                     var client = new RestClient(Global.GetClientRestServiceUrl(App.ServiceConfiguration.ExternalHttpsPort, "localhost"));
-                    var request = new RestRequest($"ReloadConfig?sequrityKey={App.ServiceConfiguration.SecurityKey}");
+                    var request = new RestRequest($"ReloadConfig?sequrityKey={Uri.EscapeDataString(App.ServiceConfiguration.SecurityKey ?? string.Empty)}");
                     
                     try
                     {
@@ -284,10 +284,10 @@ namespace Quavonix.DeviceCenterAdminTool
             var client = new RestClient(Global.GetClientRestServiceUrl(App.ServiceConfiguration.ExternalHttpsPort, "localhost"));
             // The service reloads before the open signal so that it acts on the latest saved
             // drawer settings.
-            var request = new RestRequest($"ReloadConfig?sequrityKey={App.ServiceConfiguration.SecurityKey}");
+            var request = new RestRequest($"ReloadConfig?sequrityKey={Uri.EscapeDataString(App.ServiceConfiguration.SecurityKey ?? string.Empty)}");
             client.Execute<bool>(request);
 
-            request = new RestRequest($"OpenCashDrawer?sequrityKey={App.ServiceConfiguration.SecurityKey}&cashDrawerName={Uri.EscapeDataString(SelectedCopiedCashDrawerDescription.Name ?? string.Empty)}");
+            request = new RestRequest($"OpenCashDrawer?sequrityKey={Uri.EscapeDataString(App.ServiceConfiguration.SecurityKey ?? string.Empty)}&cashDrawerName={Uri.EscapeDataString(SelectedCopiedCashDrawerDescription.Name ?? string.Empty)}");
             // A call without reply data throws here; MnuTest_OnClick catches it and writes it to
             // the console.
             var result = client.Execute<Response>(request).Data;
@@ -313,7 +313,7 @@ namespace Quavonix.DeviceCenterAdminTool
             // value.
             App.UpdateConfig();
 
-            request = new RestRequest($"ReloadConfig?sequrityKey={App.ServiceConfiguration.SecurityKey}");
+            request = new RestRequest($"ReloadConfig?sequrityKey={Uri.EscapeDataString(App.ServiceConfiguration.SecurityKey ?? string.Empty)}");
             client.Execute<Response>(request);
 
             FillSelectedCashDrawers();
