@@ -429,8 +429,16 @@ namespace Quavonix.DeviceCenterAdminTool
                 var uri = Global.GetServiceUrl(App.ServiceConfiguration.ExternalHttpsPort, "localhost");
                 var serviceClient = new ServiceClient<IDeviceCentral>(uri);
                 // This reload goes through the service client rather than the REST endpoint used
-                // elsewhere.
-                serviceClient.ExecFunction(obj => obj.ReloadConfig(App.ServiceConfiguration.SecurityKey));
+                // elsewhere. The save already happened, so a failed reload is only written to the
+                // console.
+                try
+                {
+                    serviceClient.ExecFunction(obj => obj.ReloadConfig(App.ServiceConfiguration.SecurityKey));
+                }
+                catch (Exception ex)
+                {
+                    Console.WriteLine(ex);
+                }
                 FillSelectedCashDrawers();
             }
         }
