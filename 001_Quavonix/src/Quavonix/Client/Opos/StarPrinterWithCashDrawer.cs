@@ -28,9 +28,6 @@ namespace Quavonix.Client.Opos
                                                   uint dwFlagsAndAttributes,
                                                   IntPtr hTemplateFile);
 
-        [DllImport("Kernel32.dll")]
-        private static extern uint GetLastError();
-
         public void Initialize(string printerName)
         {
             // A second call throws, so the resolved port is fixed for the life of the object.
@@ -196,7 +193,6 @@ namespace Quavonix.Client.Opos
                     enc.GetBytes(arChar, 0, arChar.Length, arBytes, 0, true);
                     fileStream.Write(arBytes, 0, arBytes.Length);
                     fileStream.Flush();
-                    fileStream.Close();
                 }
             }
         }
