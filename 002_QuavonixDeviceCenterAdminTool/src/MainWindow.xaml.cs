@@ -88,6 +88,11 @@ namespace Quavonix.DeviceCenterAdminTool
 
         private CashDrawerDescription SelectedCopiedCashDrawerDescription => LbCopiedCashDrawers.SelectedItem as CashDrawerDescription;
 
+        /// <summary>
+        /// The security key as it goes into a REST query.
+        /// </summary>
+        private static string EscapedSecurityKey => Uri.EscapeDataString(App.ServiceConfiguration.SecurityKey ?? string.Empty);
+
         private void SetAvailabilityOfCommands()
         {
             // Every selection change ends in a blocking ping of up to 3 seconds before the buttons
@@ -109,7 +114,7 @@ namespace Quavonix.DeviceCenterAdminTool
             try
             {
                 var client = new RestClient(Global.GetClientRestServiceUrl(App.ServiceConfiguration.ExternalHttpsPort, "localhost"));
-                var request = new RestRequest($"Ping?sequrityKey={Uri.EscapeDataString(App.ServiceConfiguration.SecurityKey ?? string.Empty)}")
+                var request = new RestRequest($"Ping?sequrityKey={EscapedSecurityKey}")
                 {
                     Timeout = 3000
                 };
@@ -256,7 +261,7 @@ namespace Quavonix.DeviceCenterAdminTool
                     App.UpdateConfig();
 
                     var client = new RestClient(Global.GetClientRestServiceUrl(App.ServiceConfiguration.ExternalHttpsPort, "localhost"));
-                    var request = new RestRequest($"ReloadConfig?sequrityKey={Uri.EscapeDataString(App.ServiceConfiguration.SecurityKey ?? string.Empty)}");
+                    var request = new RestRequest($"ReloadConfig?sequrityKey={EscapedSecurityKey}");
                     
                     try
                     {
@@ -284,10 +289,10 @@ namespace Quavonix.DeviceCenterAdminTool
             var client = new RestClient(Global.GetClientRestServiceUrl(App.ServiceConfiguration.ExternalHttpsPort, "localhost"));
             // The service reloads before the open signal so that it acts on the latest saved
             // drawer settings.
-            var request = new RestRequest($"ReloadConfig?sequrityKey={Uri.EscapeDataString(App.ServiceConfiguration.SecurityKey ?? string.Empty)}");
+            var request = new RestRequest($"ReloadConfig?sequrityKey={EscapedSecurityKey}");
             client.Execute<bool>(request);
 
-            request = new RestRequest($"OpenCashDrawer?sequrityKey={Uri.EscapeDataString(App.ServiceConfiguration.SecurityKey ?? string.Empty)}&cashDrawerName={Uri.EscapeDataString(SelectedCopiedCashDrawerDescription.Name ?? string.Empty)}");
+            request = new RestRequest($"OpenCashDrawer?sequrityKey={EscapedSecurityKey}&cashDrawerName={Uri.EscapeDataString(SelectedCopiedCashDrawerDescription.Name ?? string.Empty)}");
             // A call without reply data throws here; MnuTest_OnClick catches it and writes it to
             // the console.
             var result = client.Execute<Response>(request).Data;
@@ -313,7 +318,7 @@ namespace Quavonix.DeviceCenterAdminTool
             // value.
             App.UpdateConfig();
 
-            request = new RestRequest($"ReloadConfig?sequrityKey={Uri.EscapeDataString(App.ServiceConfiguration.SecurityKey ?? string.Empty)}");
+            request = new RestRequest($"ReloadConfig?sequrityKey={EscapedSecurityKey}");
             client.Execute<Response>(request);
 
             FillSelectedCashDrawers();
