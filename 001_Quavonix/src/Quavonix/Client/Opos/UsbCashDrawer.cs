@@ -9,7 +9,7 @@ namespace Quavonix.Client.Opos
     /// </summary>
     public class UsbCashDrawer : ICashDrawer2
     {
-        private IntPtr _drawerHandler;
+        private IntPtr _drawerHandle;
 
         public string DeviceName { get; private set; }
 
@@ -18,7 +18,7 @@ namespace Quavonix.Client.Opos
         public void Initialize(string deviceName)
         {
             DeviceName = deviceName;
-            _drawerHandler = IntPtr.Zero;
+            _drawerHandle = IntPtr.Zero;
         }
 
         public void Initialize2(Quavonix.DeviceCentral.Common.CashDrawerDescription cashDrawerDescription)
@@ -29,7 +29,7 @@ namespace Quavonix.Client.Opos
         private void OpenDevice()
         {
             // UsbDeviceId is truncated to a byte to fit the driver's drawer number.
-            _drawerHandler = UsbCashDrawerPInvoke.GetDrawerHandle((byte)this.CashDrawerDescription.UsbDeviceId);
+            _drawerHandle = UsbCashDrawerPInvoke.GetDrawerHandle((byte)this.CashDrawerDescription.UsbDeviceId);
         }
 
         /// <summary>
@@ -37,11 +37,11 @@ namespace Quavonix.Client.Opos
         /// </summary>
         private void CloseDevice()
         {
-            if (IntPtr.Zero == _drawerHandler)
+            if (IntPtr.Zero == _drawerHandle)
                 return;
 
-            var ret = UsbCashDrawerPInvoke.ReleaseDrawerHandle(_drawerHandler);
-            _drawerHandler = IntPtr.Zero;
+            var ret = UsbCashDrawerPInvoke.ReleaseDrawerHandle(_drawerHandle);
+            _drawerHandle = IntPtr.Zero;
         }
 
         /// <summary>
@@ -51,14 +51,14 @@ namespace Quavonix.Client.Opos
         public void Open()
         {
             OpenDevice();
-            if (IntPtr.Zero != _drawerHandler)
+            if (IntPtr.Zero != _drawerHandle)
             {
-                int ret = UsbCashDrawerPInvoke.GetDrawerStatus(_drawerHandler);
+                int ret = UsbCashDrawerPInvoke.GetDrawerStatus(_drawerHandle);
                 // A status of 1 leads to an open; a status of 2 is skipped without a trace; any
                 // other value is traced as not found.
                 if (1 == ret)
                 {
-                    ret = UsbCashDrawerPInvoke.OpenDrawer(_drawerHandler);
+                    ret = UsbCashDrawerPInvoke.OpenDrawer(_drawerHandle);
                     if (0 >= ret)
                     {
                         Trace.WriteLine("UsbCashDrawer.OpenDrawer - Can not find cash drawer");
