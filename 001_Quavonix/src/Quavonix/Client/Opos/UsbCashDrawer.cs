@@ -40,7 +40,7 @@ namespace Quavonix.Client.Opos
             if (IntPtr.Zero == _drawerHandle)
                 return;
 
-            var ret = UsbCashDrawerPInvoke.ReleaseDrawerHandle(_drawerHandle);
+            UsbCashDrawerPInvoke.ReleaseDrawerHandle(_drawerHandle);
             _drawerHandle = IntPtr.Zero;
         }
 
