@@ -89,8 +89,7 @@ namespace Quavonix.Client.Opos
                                 }
                             }
 
-                            var tempIp = ExtractIPandPortRegex.Match(port).Value;
-                            return string.Format("TCP:{0}", tempIp);
+                            return string.Format("TCP:{0}", ExtractIPandPortRegex.Match(port).Value);
                         }
                         // Identify a LPT or COM printer
                         if (port.Contains("LPT") || port.Contains("COM"))
@@ -174,10 +173,9 @@ namespace Quavonix.Client.Opos
 
         private void PrintToLPTPrinter(string prnData)
         {
-            var zeroPointer = IntPtr.Zero;
             var printer = CreateFileA(_portName, 3u,
-                                3u, zeroPointer,
-                                3u, 0, zeroPointer);
+                                3u, IntPtr.Zero,
+                                3u, 0, IntPtr.Zero);
             // CreateFileA returns INVALID_HANDLE_VALUE (-1) when the port cannot be opened.
             if (printer != new IntPtr(-1))
             {
