@@ -115,12 +115,12 @@ namespace Quavonix.Client.Opos
                 Factory.I.ReleasePort(_sPort);
             }
 
-            bool buzzerAvailable;
+            bool printerOnline;
             try
             {
                 // The 10000 is passed to GetPort as its timeout argument.
                 _sPort = Factory.I.GetPort(_portName, string.Empty, 10000);
-                buzzerAvailable = _sPort.GetOnlineStatus();
+                printerOnline = _sPort.GetOnlineStatus();
             }
             catch (PortException)
             {
@@ -133,7 +133,7 @@ namespace Quavonix.Client.Opos
                 return;
             }
 
-            if (!buzzerAvailable)
+            if (!printerOnline)
             {
                 Factory.I.ReleasePort(_sPort);
                 _sPort = null;
