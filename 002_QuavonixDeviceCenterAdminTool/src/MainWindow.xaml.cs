@@ -45,8 +45,8 @@ namespace Quavonix.DeviceCenterAdminTool
         private void SetupVersion()
         {
             // Single throws unless exactly one informational version attribute is present.
-            var fvAttr = (AssemblyInformationalVersionAttribute)((typeof(MainWindow).Assembly.GetCustomAttributes(typeof(AssemblyInformationalVersionAttribute), false) as object[])?.Single());
-            var version = fvAttr.InformationalVersion.Replace(" RTM","");
+            var versionAttribute = (AssemblyInformationalVersionAttribute)typeof(MainWindow).Assembly.GetCustomAttributes(typeof(AssemblyInformationalVersionAttribute), false).Single();
+            var version = versionAttribute.InformationalVersion.Replace(" RTM","");
             // The XAML title holds a "{0}" placeholder that receives the version.
             Title = string.Format(Title, version);
         }
